@@ -120,7 +120,7 @@ namespace PelmeFen {
             long plus=store.Data.Movements.Where(m=>m.Type=="in"&&!m.Voided).Sum(m=>m.Cents), minus=store.Data.Movements.Where(m=>m.Type=="out"&&!m.Voided).Sum(m=>m.Cents); tabs.TabPages[1].Text="Kasa · + "+Rules.Money(plus)+" / − "+Rules.Money(minus)+" / Net "+Rules.Money(plus-minus);
             RefreshHistory();
         }
-        object Rows(IEnumerable<Movement> list) { return list.OrderByDescending(m=>m.Created).ThenByDescending(m=>m.Id).Select(m=>new{m.Id,Gün=m.Day,Saat=m.Created.ToString("HH:mm"),Tür=TypeName(m.Type),Tutar=Rules.Money(m.Cents),Vade=m.Due,Not=m.Note,Görsel=m.Images.Count,Durum=m.Voided?"İptal":"Geçerli"}).ToList(); }
+        object Rows(IEnumerable<Movement> list) { return list.OrderByDescending(m=>m.Created).ThenByDescending(m=>m.Id).Select(m=>new{m.Id,Gün=m.Day,Saat=m.Created.ToLocalTime().ToString("HH:mm"),Tür=TypeName(m.Type),Tutar=Rules.Money(m.Cents),Vade=m.Due,Not=m.Note,Görsel=m.Images.Count,Durum=m.Voided?"İptal":"Geçerli"}).ToList(); }
         void RefreshHistory() {
             // The account is looked up again in store.Data by id instead of using the bound row,
             // so later edits act on the stored object.
@@ -217,7 +217,7 @@ namespace PelmeFen {
                 var b=new StringBuilder("Tarih;Saat;Hesap;Tür;Tutar;Vade;Not;Durum\r\n");
                 // Amounts are written with the tr-TR culture, giving a comma decimal such as
                 // 1250,50 for 125050 cents, which is why the separator is a semicolon.
-                foreach(var m in store.Data.Movements){ string account=m.AccountId==0?"Kasa":store.Data.Accounts.First(a=>a.Id==m.AccountId).Name; b.AppendLine(String.Join(";",new[]{Cell(m.Day),Cell(m.Created.ToString("HH:mm")),Cell(account),Cell(TypeName(m.Type)),Cell((m.Cents/100m).ToString("0.00",System.Globalization.CultureInfo.GetCultureInfo("tr-TR"))),Cell(m.Due),Cell(m.Note),Cell(m.Voided?"İptal":"Geçerli")})); }
+                foreach(var m in store.Data.Movements){ string account=m.AccountId==0?"Kasa":store.Data.Accounts.First(a=>a.Id==m.AccountId).Name; b.AppendLine(String.Join(";",new[]{Cell(m.Day),Cell(m.Created.ToLocalTime().ToString("HH:mm")),Cell(account),Cell(TypeName(m.Type)),Cell((m.Cents/100m).ToString("0.00",System.Globalization.CultureInfo.GetCultureInfo("tr-TR"))),Cell(m.Due),Cell(m.Note),Cell(m.Voided?"İptal":"Geçerli")})); }
                 // The UTF-8 byte order mark helps spreadsheet programs read the Turkish characters
                 // correctly.
                 File.WriteAllText(d.FileName,b.ToString(),new UTF8Encoding(true));
