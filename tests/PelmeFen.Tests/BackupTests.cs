@@ -12,7 +12,6 @@ namespace PelmeFen.Tests {
             string a = s.ImportImage(Ui.Picture(s.Folder, 40, 30)), b = s.ImportImage(Ui.Picture(s.Folder, 30, 40));
             s.Change(d => { d.Accounts.Add(new Account { Id = 1, Name = "Ayşe" }); d.Movements.Add(new Movement { Id = 1, AccountId = 1, Cents = 125050, Day = "2026-03-01", Images = { a } }); d.Movements.Add(new Movement { Id = 2, AccountId = 1, Type = "payment", Cents = 50, Day = "2026-03-02", Images = { a, b } }); });
         }
-        static string[] Images(string folder) { return Directory.GetFiles(Path.Combine(folder, "images")).OrderBy(n => n).ToArray(); }
         [Fact] public void BackupHoldsTheLedgerAndEachPhotoOnce() {
             using (var ui = new Ui(WithPhotos)) {
                 string file = Path.Combine(ui.Folder, "yedek.json");
@@ -34,20 +33,20 @@ namespace PelmeFen.Tests {
                 var before = old.Data.Movements.SelectMany(m => m.Images).ToList(); var after = new Store(ui.Folder).Data.Movements.SelectMany(m => m.Images).ToList();
                 Assert.Equal(3, after.Count); Assert.Equal(after[0], after[1]); Assert.Empty(after.Intersect(before));
                 for (int i = 0; i < 3; i++) Assert.Equal(File.ReadAllBytes(old.ImagePath(before[i])), File.ReadAllBytes(ui.Store.ImagePath(after[i])));
-                Assert.Equal(2, Images(ui.Folder).Length);
+                Assert.Equal(2, ui.Images().Length);
             }
         }
         [Fact] public void BrokenBackupIsRefusedAndChangesNothing() {
             using (var ui = new Ui(WithPhotos)) {
                 string file = Path.Combine(ui.Folder, "yedek.json"), ledger = Path.Combine(ui.Folder, "defter.json"); ui.Store.Export(file);
                 string text = File.ReadAllText(file), b = ui.Store.Data.Movements[1].Images[1];
-                byte[] before = File.ReadAllBytes(ledger); var images = Images(ui.Folder);
+                byte[] before = File.ReadAllBytes(ledger); var images = ui.Images();
                 File.WriteAllText(file, text.Replace("\"" + b + "\":", "\"" + new string('0', 32) + ".jpg\":"));
                 ui.Press("Yedekten geri yükle", Ui.File(file), ui.Yes(), ui.Ok());
                 File.WriteAllText(file, text.Replace("\"Cents\":125050", "\"Cents\":0"));
                 ui.Press("Yedekten geri yükle", Ui.File(file), ui.Yes(), ui.Ok());
                 Assert.Equal(new[] { "Yedekte eksik görsel var.", "Geçersiz işlem kaydı." }, new[] { ui.Said[1], ui.Said[3] });
-                Assert.Equal(before, File.ReadAllBytes(ledger)); Assert.Equal(images, Images(ui.Folder));
+                Assert.Equal(before, File.ReadAllBytes(ledger)); Assert.Equal(images, ui.Images());
             }
         }
         [Fact] public void CsvIsQuotedTurkishAndInLocalTime() {

@@ -9,7 +9,6 @@ namespace PelmeFen.Tests {
     public class MovementTests {
         const string Amount = "Tutar · örnek 1250,50", AddPhoto = "Galeri / dosyadan fotoğraf ekle";
         static void Customer(Store s) { s.Change(d => d.Accounts.Add(new Account { Id = 1, Name = "Ayşe" })); }
-        static string[] Images(Ui ui) { return Directory.GetFiles(Path.Combine(ui.Folder, "images")).Select(Path.GetFileName).ToArray(); }
         [Fact] public void ParseTakesTurkishAmountsAndRefusesZero() { Assert.Equal(125050, Rules.Parse("1250,50")); Assert.Throws<Exception>(() => Rules.Parse("0")); }
         [Fact] public void DebtAndPaymentMoveTheBalance() {
             using (var ui = new Ui(Customer)) {
@@ -33,7 +32,7 @@ namespace PelmeFen.Tests {
         [Fact] public void CancelledMovementLeavesNoPhoto() {
             using (var ui = new Ui(Customer)) {
                 ui.Press("+ Borç", f => { Ui.Find<Button>(f, b => b.Text == AddPhoto).PerformClick(); Ui.Find<Label>(f, l => l.Text == "1 / 3 görsel"); Ui.Cancel()(f); }, Ui.File(Ui.Picture(ui.Folder, 40, 30)));
-                Assert.Empty(Images(ui)); Assert.Empty(ui.Store.Data.Movements);
+                Assert.Empty(ui.Images()); Assert.Empty(ui.Store.Data.Movements);
             }
         }
         [Fact] public void PhotoIsKeptAsASmallJpegAndShown() {
@@ -41,7 +40,7 @@ namespace PelmeFen.Tests {
                 ui.Press("+ Borç", f => { Ui.Find<Button>(f, b => b.Text == AddPhoto).PerformClick(); Ui.Save(Amount, "5")(f); }, Ui.File(Ui.Picture(ui.Folder, 3200, 2000)));
                 ui.Press("Tahsilat / ödeme", Ui.Save(Amount, "1"));
                 string name = ui.Store.Data.Movements[0].Images.Single();
-                Assert.Matches("^[a-f0-9]{32}\\.jpg$", name); Assert.Equal(new[] { name }, Images(ui));
+                Assert.Matches("^[a-f0-9]{32}\\.jpg$", name); Assert.Equal(new[] { name }, ui.Images());
                 using (var img = Image.FromFile(ui.Store.ImagePath(name))) { Assert.Equal(ImageFormat.Jpeg, img.RawFormat); Assert.Equal(new Size(1600, 1000), img.Size); }
                 Assert.Equal(new[] { "0", "1" }, Ui.Column(ui.History, "Görsel"));
                 Ui.Select(ui.History, 1); ui.Press("Görselleri aç", f => { Assert.Single(Ui.All<PictureBox>(f)); f.Close(); });

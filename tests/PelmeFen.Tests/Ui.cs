@@ -63,6 +63,7 @@ namespace PelmeFen.Tests {
         /// Writes a w×h PNG into dir, for a user to pick as a photo.
         /// </summary>
         public static string Picture(string dir, int w, int h) { string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".png"); using (var b = new System.Drawing.Bitmap(w, h)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png); return path; }
+        public string[] Images() { return Directory.GetFiles(Path.Combine(Folder, "images")).Select(Path.GetFileName).OrderBy(n => n).ToArray(); }
         public string Label(string start) { return Find<Label>(Form, l => l.Text.StartsWith(start)).Text; }
         /// <summary>
         /// The text a message box shows (Mono keeps it in msgbox_text), or another dialog's title.
