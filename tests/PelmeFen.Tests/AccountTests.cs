@@ -9,15 +9,14 @@ namespace PelmeFen.Tests {
         static void Add(Ledger d, long id, string name, long debt, bool voided = false) { d.Accounts.Add(new Account { Id = id, Name = name }); if (debt > 0) d.Movements.Add(new Movement { Id = id, AccountId = id, Cents = debt, Day = "2026-01-01", Voided = voided }); }
         [Fact] public void ListFiltersByKindSearchAndArchive() {
             using (var ui = new Ui(s => s.Change(d => { Add(d, 1, "Veli", 10000); d.Accounts[0].Phone = "0555 111"; Add(d, 2, "Ali", 0); Add(d, 3, "Eski", 999); d.Accounts[2].Archived = true; Add(d, 4, "Toptancı", 5000); d.Accounts[3].Kind = "supplier"; d.Movements.Add(new Movement { Id = 9, AccountId = 1, Type = "payment", Cents = 2500, Day = "2026-01-02" }); }))) {
-                var search = Ui.Find<TextBox>(ui.Page(0), t => true);
-                Assert.Equal(new[] { "Ali", "Veli" }, Ui.Column(ui.Accounts, "Name"));
+                                Assert.Equal(new[] { "Ali", "Veli" }, Ui.Column(ui.Accounts, "Name"));
                 Assert.Equal(new[] { "0,00 ₺", "75,00 ₺" }, Ui.Column(ui.Accounts, "Net"));
-                search.Text = "555"; Assert.Equal(new[] { "Veli" }, Ui.Column(ui.Accounts, "Name"));
-                search.Text = "VEL"; Assert.Equal(new[] { "Veli" }, Ui.Column(ui.Accounts, "Name"));
-                search.Text = ""; Ui.Find<CheckBox>(ui.Form, c => c.Text == "Arşivdekiler").Checked = true;
+                ui.Search.Text = "555"; Assert.Equal(new[] { "Veli" }, Ui.Column(ui.Accounts, "Name"));
+                ui.Search.Text = "VEL"; Assert.Equal(new[] { "Veli" }, Ui.Column(ui.Accounts, "Name"));
+                ui.Search.Text = ""; ui.Archived.Checked = true;
                 Assert.Equal(new[] { "Eski" }, Ui.Column(ui.Accounts, "Name"));
                 Assert.Equal("Net: 75,00 ₺", ui.Label("Net:"));
-                Ui.Find<CheckBox>(ui.Form, c => c.Text == "Arşivdekiler").Checked = false; Ui.Find<ComboBox>(ui.Page(0), c => true).SelectedIndex = 1;
+                ui.Archived.Checked = false; Ui.Find<ComboBox>(ui.Page(0), c => true).SelectedIndex = 1;
                 Assert.Equal(new[] { "Toptancı" }, Ui.Column(ui.Accounts, "Name"));
                 Assert.Equal("Net: 50,00 ₺", ui.Label("Net:"));
             }
@@ -34,9 +33,8 @@ namespace PelmeFen.Tests {
         }
         [Fact] public void EditChangesTheStoredAccountAndNeedsASelection() {
             using (var ui = new Ui(s => s.Change(d => Add(d, 1, "Ayşe", 0)))) {
-                var search = Ui.Find<TextBox>(ui.Page(0), t => true);
-                search.Text = "yok"; ui.Press("Bilgileri düzenle", ui.Ok());
-                search.Text = ""; Ui.Select(ui.Accounts, 0);
+                ui.Search.Text = "yok"; ui.Press("Bilgileri düzenle", ui.Ok());
+                ui.Search.Text = ""; Ui.Select(ui.Accounts, 0);
                 ui.Press("Bilgileri düzenle", Ui.Save(Name, "Ayşe Kaya", "Telefon · isteğe bağlı", "0532", "Adres / not · isteğe bağlı", "Çarşı 5"));
                 Assert.Equal(new[] { "Bir hesap seçin." }, ui.Said);
                 var a = new Store(ui.Folder).Data.Accounts.Single();
@@ -45,13 +43,12 @@ namespace PelmeFen.Tests {
         }
         [Fact] public void ArchiveNeedsAZeroBalanceAndComesBack() {
             using (var ui = new Ui(s => s.Change(d => { Add(d, 1, "Borçlu", 100); Add(d, 2, "Kapalı", 0); }))) {
-                var archived = Ui.Find<CheckBox>(ui.Form, c => c.Text == "Arşivdekiler");
-                Ui.Select(ui.Accounts, 0); ui.Press("Arşivle / geri getir", ui.Ok());
+                                Ui.Select(ui.Accounts, 0); ui.Press("Arşivle / geri getir", ui.Ok());
                 Ui.Select(ui.Accounts, 1); ui.Press("Arşivle / geri getir");
                 Assert.Equal(new[] { "Arşivlemek için hesap bakiyesi sıfır olmalı." }, ui.Said);
                 Assert.Equal(new[] { false, true }, new Store(ui.Folder).Data.Accounts.Select(a => a.Archived));
                 Assert.Equal(new[] { "Borçlu" }, Ui.Column(ui.Accounts, "Name"));
-                archived.Checked = true; Ui.Select(ui.Accounts, 0); ui.Press("Arşivle / geri getir");
+                ui.Archived.Checked = true; Ui.Select(ui.Accounts, 0); ui.Press("Arşivle / geri getir");
                 Assert.False(ui.Store.Data.Accounts[1].Archived);
             }
         }

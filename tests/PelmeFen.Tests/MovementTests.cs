@@ -22,8 +22,8 @@ namespace PelmeFen.Tests {
         }
         [Fact] public void MovementNeedsAnOpenSelectedAccount() {
             using (var ui = new Ui(s => { Customer(s); s.Change(d => d.Accounts.Add(new Account { Id = 2, Name = "Eski", Archived = true })); })) {
-                Ui.Find<TextBox>(ui.Page(0), t => true).Text = "yok"; ui.Press("+ Borç", ui.Ok());
-                Ui.Find<TextBox>(ui.Page(0), t => true).Text = ""; Ui.Find<CheckBox>(ui.Form, c => c.Text == "Arşivdekiler").Checked = true;
+                ui.Search.Text = "yok"; ui.Press("+ Borç", ui.Ok());
+                ui.Search.Text = ""; ui.Archived.Checked = true;
                 Ui.Select(ui.Accounts, 0); ui.Press("Tahsilat / ödeme", ui.Ok());
                 Assert.Equal(new[] { "Önce müşteri seçin.", "Önce hesabı arşivden geri getirin." }, ui.Said);
                 Assert.Empty(ui.Store.Data.Movements);

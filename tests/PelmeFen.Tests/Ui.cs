@@ -56,6 +56,8 @@ namespace PelmeFen.Tests {
         public TabPage Page(int i) { var tabs = Find<TabControl>(Form, t => true); tabs.SelectedIndex = i; return tabs.TabPages[i]; }
         public DataGridView Accounts { get { return Find<DataGridView>(Page(0), g => g.Columns.Contains("Phone")); } }
         public DataGridView History { get { return Find<DataGridView>(Page(0), g => g.Columns.Contains("Saat")); } }
+        public TextBox Search { get { return Find<TextBox>(Page(0), t => true); } }
+        public CheckBox Archived { get { return Find<CheckBox>(Page(0), c => c.Text == "Arşivdekiler"); } }
         public DataGridView Cash { get { return Find<DataGridView>(Page(1), g => true); } }
         public static List<string> Column(DataGridView grid, string name) { return grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[name].Value)).ToList(); }
         public static void Select(DataGridView grid, int row) { grid.CurrentCell = grid.Rows[row].Cells[0]; }
