@@ -30,12 +30,12 @@ namespace PelmeFen {
         /// The snapshot is a deep copy made by a JSON round trip. If the action or Save throws, the
         /// in-memory ledger goes back to its earlier state.
         /// </summary>
-        public void Change(System.Action<Ledger> action) { Ledger snapshot = json.Deserialize<Ledger>(json.Serialize(Data)); try { action(Data); Save(); } catch { Data = snapshot; throw; } }
+        public void Change(Action<Ledger> action) { Ledger snapshot = json.Deserialize<Ledger>(json.Serialize(Data)); try { action(Data); Save(); } catch { Data = snapshot; throw; } }
         /// <summary>
         /// checked makes an id overflow throw instead of wrapping to a negative id.
         /// </summary>
         public long NextAccount() { return Data.Accounts.Count == 0 ? 1 : checked(Data.Accounts.Max(a => a.Id) + 1); }
-        public long NextMovement() { return Data.Movements.Count == 0 ? 1 : checked(Data.Movements.Max(a => a.Id) + 1); }
+        public long NextMovement() { return Data.Movements.Count == 0 ? 1 : checked(Data.Movements.Max(m => m.Id) + 1); }
         public string ImportImage(string source) {
             if (new FileInfo(source).Length > 25165824) throw new Exception("Görsel en fazla 24 MB olabilir.");
             using (Image original = Image.FromFile(source)) {
