@@ -39,11 +39,11 @@ namespace PelmeFen {
             FormClosed += delegate { usageTimer.Dispose(); };
             Text="PelmeFen · Windows 0.1.2"; Size=new Size(1100,780); MinimumSize=new Size(820,620);
             StartPosition=FormStartPosition.CenterScreen; Font=new Font("Segoe UI",10); ForeColor=ink; AutoScaleMode=AutoScaleMode.Dpi;
-            try { using (Stream i=typeof(MainForm).Assembly.GetManifestResourceStream("valvitor.ico")) { if (i!=null) Icon=new Icon(i); } } catch {}
+            try { using (Stream icon=typeof(MainForm).Assembly.GetManifestResourceStream("valvitor.ico")) { if (icon!=null) Icon=new Icon(icon); } } catch {}
             Controls.Add(tabs);
             var header=new Label{ Text="PelmeFen     Hesabınız net, içiniz rahat.", Dock=DockStyle.Top, Height=62, Font=new Font("Segoe UI",18,FontStyle.Bold), Padding=new Padding(18,15,0,0), BackColor=Color.White, ForeColor=blue};
             Controls.Add(header);
-            var p1=Tab("Müşteriler / Tedarikçiler");
+            var accountsPage=Tab("Müşteriler / Tedarikçiler");
             var split=new SplitContainer { Dock=DockStyle.Fill, Orientation=Orientation.Horizontal, SplitterDistance=230 };
             split.Panel1.Controls.Add(accounts); split.Panel2.Controls.Add(history);
             var toolbar=Bar();
@@ -51,19 +51,19 @@ namespace PelmeFen {
             toolbar.Controls.Add(Btn("Tahsilat / ödeme",()=>AddMovement("payment"))); toolbar.Controls.Add(Btn("Bilgileri düzenle",()=>EditAccount(true)));
             toolbar.Controls.Add(Btn("Arşivle / geri getir",Archive)); toolbar.Controls.Add(Btn("Hesabı sil",Delete));
             toolbar.Controls.Add(Btn("Hareketi iptal et",()=>Void(history))); toolbar.Controls.Add(Btn("Görselleri aç",()=>ViewImages(history)));
-            split.Panel2.Controls.Add(toolbar); p1.Controls.Add(split);
+            split.Panel2.Controls.Add(toolbar); accountsPage.Controls.Add(split);
             var filters=Bar();
             kind.Items.AddRange(new object[]{"Müşteriler","Tedarikçiler"}); kind.SelectedIndex=0;
             filters.Controls.Add(kind); filters.Controls.Add(new Label{Text="Ad / telefon",AutoSize=true,Padding=new Padding(0,8,0,0)});
             filters.Controls.Add(search); filters.Controls.Add(archived); filters.Controls.Add(Btn("+ Müşteri / tedarikçi",()=>EditAccount(false)));
-            filters.Controls.Add(totals); p1.Controls.Add(filters);
+            filters.Controls.Add(totals); accountsPage.Controls.Add(filters);
             kind.SelectedIndexChanged += delegate { RefreshAll(); }; search.TextChanged += delegate { RefreshAll(); }; archived.CheckedChanged += delegate { RefreshAll(); };
             accounts.SelectionChanged += delegate { RefreshHistory(); };
-            var p2=Tab("Kasa"); p2.Controls.Add(cash); var kbar=Bar();
-            kbar.Controls.Add(Btn("+ Nakit girişi",()=>AddMovement("in"))); kbar.Controls.Add(Btn("− Nakit çıkışı",()=>AddMovement("out")));
-            kbar.Controls.Add(Btn("Hareketi iptal et",()=>Void(cash))); kbar.Controls.Add(Btn("Görselleri aç",()=>ViewImages(cash)));
-            p2.Controls.Add(kbar);
-            var p3=Tab("Ayarlar ve yedek"); var panel=Bar();
+            var cashPage=Tab("Kasa"); cashPage.Controls.Add(cash); var cashBar=Bar();
+            cashBar.Controls.Add(Btn("+ Nakit girişi",()=>AddMovement("in"))); cashBar.Controls.Add(Btn("− Nakit çıkışı",()=>AddMovement("out")));
+            cashBar.Controls.Add(Btn("Hareketi iptal et",()=>Void(cash))); cashBar.Controls.Add(Btn("Görselleri aç",()=>ViewImages(cash)));
+            cashPage.Controls.Add(cashBar);
+            var settingsPage=Tab("Ayarlar ve yedek"); var panel=Bar();
             var usage=new CheckBox{Text="Anonim açık uygulama sayımına katıl",AutoSize=true,Checked=usageEnabled};
             // Checking the box deletes the marker and unchecking writes it; the in-memory flag
             // changes first, so SendUsage stops at once even if the file write then fails and Safe
@@ -78,7 +78,7 @@ namespace PelmeFen {
             panel.Controls.Add(Btn("Kayıt klasörünü aç",delegate{ Process.Start(store.Folder); }));
             panel.Controls.Add(Btn("Web sitemiz",delegate{ Process.Start("https://www.ledger-vendor.example/"); }));
             panel.Controls.Add(new Label{AutoSize=true,MaximumSize=new Size(720,0),Text="Windows için ilk geliştirme sürümü · Ücretsiz\n\nKayıtlar bu bilgisayarda saklanır. Android ile otomatik eşitleme ve Android yedeğini içe aktarma bu sürümde bulunmaz. Telefon rehberi yerine müşteri bilgileri elle girilir.\n\nJSON yedeğine görseller dahildir. Yedek dosyaları şifrelenmez. Düzenli yedek alın. Nakit defteri müşteri hareketlerinden ayrı tutulur; çifte toplama yapılmaz.\n\nGirilen bilgilerin doğruluğu, verilerin hukuka uygun kullanımı ve yedekleme kullanıcının sorumluluğundadır. Valvitor İletişim, mevzuatın izin verdiği ölçüde veri kaybı, hatalı kayıt ve maddi kayıplardan sorumlu tutulamaz. Kanunen sınırlandırılamayan sorumluluklar saklıdır. Resmî muhasebe uygulaması değildir.\n\n© 2026 Valvitor İletişim. Özgün yazılım, tasarım ve marka hakları saklıdır." });
-            p3.Controls.Add(panel); RefreshAll();
+            settingsPage.Controls.Add(panel); RefreshAll();
         }
         void SendUsage() {
             // The ping runs at most one at a time: Interlocked.Exchange sets the busy flag and
