@@ -110,8 +110,7 @@ namespace PelmeFen {
             if (keep.HasValue) foreach(DataGridViewRow r in accounts.Rows) if (Convert.ToInt64(r.Cells[0].Value)==keep.Value) { r.Selected=true; accounts.CurrentCell=r.Cells[0]; break; }
             // The header total ignores the search text and the archived checkbox: it always sums
             // every non-archived account of the current kind.
-            var visible=store.Data.Accounts.Where(a=>a.Kind==CurrentKind && !a.Archived).ToList();
-            totals.Text="Net: "+Rules.Money(visible.Sum(a=>Rules.Balance(store.Data,a.Id)));
+            totals.Text="Net: "+Rules.Money(store.Data.Accounts.Where(a=>a.Kind==CurrentKind && !a.Archived).Sum(a=>Rules.Balance(store.Data,a.Id)));
             // Cash-book movements are the ones with AccountId 0; customer and supplier movements
             // never use that id, so the two books are kept apart.
             cash.DataSource=Rows(store.Data.Movements.Where(m=>m.AccountId==0));
