@@ -17,7 +17,7 @@ namespace PelmeFen {
         readonly string usageId = Guid.NewGuid().ToString("N");
         bool usageEnabled = true; int usageBusy;
         readonly PasswordGate gate; readonly Store store;
-        readonly Color ink = Color.FromArgb(35,59,84), blue = Color.FromArgb(37,136,201);
+        static readonly Color ink = Color.FromArgb(35,59,84), blue = Color.FromArgb(37,136,201);
         readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill };
         readonly DataGridView accounts = Grid(), history = Grid(), cash = Grid();
         readonly ComboBox kind = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 150 };
@@ -229,7 +229,7 @@ namespace PelmeFen {
                 Text=title;Size=new Size(470,650);MinimumSize=new Size(420,500);StartPosition=FormStartPosition.CenterParent;Font=new Font("Segoe UI",10);BackColor=Color.FromArgb(250,252,254);
                 Controls.Add(fields);
                 var bar=new FlowLayoutPanel{Dock=DockStyle.Bottom,Height=55,FlowDirection=FlowDirection.RightToLeft,Padding=new Padding(6)};
-                var ok=new Button{Text="Kaydet",Width=110,Height=34,BackColor=Color.FromArgb(37,136,201),ForeColor=Color.White};
+                var ok=new Button{Text="Kaydet",Width=110,Height=34,BackColor=blue,ForeColor=Color.White};
                 var cancel=new Button{Text="Vazgeç",Width=100,Height=34,DialogResult=DialogResult.Cancel};
                 bar.Controls.Add(ok); bar.Controls.Add(cancel); Controls.Add(bar); CancelButton=cancel;
                 // OK is set only after Save returns without throwing; on an error the message
